@@ -62,9 +62,11 @@ public class Server : MonoBehaviour
 
     bool _isDataRecived;
 
+    public string serverUrl = "https://www.crosspromo.example/application/304";
+
     void Start()
     {
-        WWW www = new WWW("https://www.crosspromo.example/application/304");
+        WWW www = new WWW(serverUrl);
         StartCoroutine(WaitForRequest(www));
     }
 
