@@ -1,6 +1,7 @@
 // Stands in for the Unity engine: only the members that the scripts in src/ call, and a frame loop for the host
 // program that plays Unity's part. Nothing is rendered.
 using System;
+using System.Buffers.Binary;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -300,8 +301,8 @@ namespace UnityEngine
         public bool LoadImage(byte[] data)
         {
             // Width and height are big-endian at bytes 16 and 20, in the IHDR chunk that follows the signature.
-            width = data[16] << 24 | data[17] << 16 | data[18] << 8 | data[19];
-            height = data[20] << 24 | data[21] << 16 | data[22] << 8 | data[23];
+            width = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(16));
+            height = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(20));
             png = data;
             return true;
         }

@@ -34,11 +34,8 @@ public class CrossPromotionTests
     // Returns the screen lines, the OpenURL lines and the launch counter lines, in the order printed.
     string[] run(string serverUrl, params string[] commands)
     {
-        ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
-        foreach (string argument in new[] { Path.Combine(AppContext.BaseDirectory, "Example.dll"), serverUrl, Path.Combine(folder, "data") })
-        {
-            start.ArgumentList.Add(argument);
-        }
+        string[] arguments = { Path.Combine(AppContext.BaseDirectory, "Example.dll"), serverUrl, Path.Combine(folder, "data") };
+        ProcessStartInfo start = new ProcessStartInfo("dotnet", arguments) { RedirectStandardInput = true, RedirectStandardOutput = true };
         using Process process = Process.Start(start);
         process.StandardInput.Write(string.Join("\n", commands) + "\n");
         process.StandardInput.Close();
