@@ -306,8 +306,10 @@ public class CrossPromotionManager : MonoBehaviour
         else
         {
             Debug.Log("Norrobex - App Image does not exists");
-            // With no cached banner, this falls back to fetching everything from the server data.
-            getAppData();
+            // With no cached banner, this falls back to fetching everything from the server data,
+            // once it has arrived; the OnDataRecived handler comes back here when it does.
+            if (Server.instance.HasServerData)
+                getAppData();
         }
     }
 

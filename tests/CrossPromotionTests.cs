@@ -9,6 +9,9 @@ public class CrossPromotionTests
 {
     readonly string folder = Directory.CreateTempSubdirectory().FullName;
 
+    // All that the last run printed.
+    string output;
+
     string serve(object version, string available = "True", string banner = "banner.png", string answer = null)
     {
         string server = Directory.CreateDirectory(Path.Combine(folder, "server")).FullName;
@@ -39,7 +42,8 @@ public class CrossPromotionTests
         using Process process = Process.Start(start);
         process.StandardInput.Write(string.Join("\n", commands) + "\n");
         process.StandardInput.Close();
-        string[] lines = process.StandardOutput.ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries);
+        output = process.StandardOutput.ReadToEnd();
+        string[] lines = output.Split('\n', StringSplitOptions.RemoveEmptyEntries);
         process.WaitForExit();
         return Array.FindAll(lines, line => line.StartsWith("screen:") || line.StartsWith("OpenURL:") || line.StartsWith("After"));
     }
@@ -96,5 +100,7 @@ public class CrossPromotionTests
             _ => serve(3, banner: "missing.png"),
         };
         Assert.StartsWith("screen: panel off, icons off/off, no connection on", run(serverUrl, "more")[2]);
+        // Start, and a failed request, find no cached banner and no server data to fetch it with.
+        Assert.DoesNotContain("NullReferenceException", output);
     }
 }
