@@ -8,7 +8,7 @@ using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 
-Application.dataPath = Directory.CreateDirectory(args.Length > 1 ? args[1] : "Data").FullName;
+Application.persistentDataPath = Directory.CreateDirectory(args.Length > 1 ? args[1] : "Data").FullName;
 
 Server server = new GameObject("Server").AddComponent<Server>();
 if (args.Length > 0)

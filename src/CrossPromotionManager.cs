@@ -264,19 +264,19 @@ public class CrossPromotionManager : MonoBehaviour
         byte[] bytes = tex.EncodeToPNG();
         // This overwrites the cached banner under the same name that loadImageFromMemory reads
         // back.
-        File.WriteAllBytes(Application.dataPath + "/appimage.png", bytes);
+        File.WriteAllBytes(Application.persistentDataPath + "/appimage.png", bytes);
     }
 
     void saveIconOne(Texture2D tex)
     {
         byte[] bytes = tex.EncodeToPNG();
-        File.WriteAllBytes(Application.dataPath + "/iconone.png", bytes);
+        File.WriteAllBytes(Application.persistentDataPath + "/iconone.png", bytes);
     }
 
     void saveIconTwo(Texture2D tex)
     {
         byte[] bytes = tex.EncodeToPNG();
-        File.WriteAllBytes(Application.dataPath + "/icontwo.png", bytes);
+        File.WriteAllBytes(Application.persistentDataPath + "/icontwo.png", bytes);
     }
 
     private void loadFromMemory()
@@ -288,9 +288,9 @@ public class CrossPromotionManager : MonoBehaviour
 
     void loadImageFromMemory()
     {
-        if (File.Exists(Application.dataPath + "/appimage.png"))
+        if (File.Exists(Application.persistentDataPath + "/appimage.png"))
         {
-            byte[] fileData = File.ReadAllBytes(Application.dataPath + "/appimage.png");
+            byte[] fileData = File.ReadAllBytes(Application.persistentDataPath + "/appimage.png");
 
             // The size is only initial. LoadImage replaces it with the PNG's own dimensions, so
             // the sprite rect below uses the loaded size.
@@ -315,9 +315,9 @@ public class CrossPromotionManager : MonoBehaviour
 
     void loadIconOneFromMemory()
     {
-        if(File.Exists(Application.dataPath + "/iconone.png"))
+        if(File.Exists(Application.persistentDataPath + "/iconone.png"))
         {
-            byte[] fileData = File.ReadAllBytes(Application.dataPath + "/iconone.png");
+            byte[] fileData = File.ReadAllBytes(Application.persistentDataPath + "/iconone.png");
 
             // As with the banner, LoadImage resizes this texture to the file's size.
             iconOneTexture = new Texture2D(50, 50);
@@ -335,9 +335,9 @@ public class CrossPromotionManager : MonoBehaviour
 
     void loadIconTwoFromMemory()
     {
-        if(File.Exists(Application.dataPath + "/icontwo.png"))
+        if(File.Exists(Application.persistentDataPath + "/icontwo.png"))
         {
-            byte[] fileData = File.ReadAllBytes(Application.dataPath + "/icontwo.png");
+            byte[] fileData = File.ReadAllBytes(Application.persistentDataPath + "/icontwo.png");
 
             iconTwoTexture = new Texture2D(50, 50);
             iconTwoTexture.LoadImage(fileData);

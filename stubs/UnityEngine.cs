@@ -210,7 +210,7 @@ namespace UnityEngine
     public static class Application
     {
         // Set by the host.
-        public static string dataPath { get; set; }
+        public static string persistentDataPath { get; set; }
 
         public static void OpenURL(string url)
         {
@@ -226,10 +226,10 @@ namespace UnityEngine
         }
     }
 
-    // Kept as key=value lines in a file in Application.dataPath, so that values survive a restart.
+    // Kept as key=value lines in a file in Application.persistentDataPath, so that values survive a restart.
     public static class PlayerPrefs
     {
-        static string path { get { return Path.Combine(Application.dataPath, "PlayerPrefs.txt"); } }
+        static string path { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
 
         public static int GetInt(string key, int defaultValue)
         {
