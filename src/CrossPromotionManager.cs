@@ -182,6 +182,10 @@ public class CrossPromotionManager : MonoBehaviour
         }
         else
         {
+            // The images then come from the cache, but the links are only in the server data.
+            linkToOpen = Server.instance.ServerObject["parameters"]["App_url_1"].ToString();
+            linkToOpenIconOne = Server.instance.ServerObject["parameters"]["App_url_2"].ToString();
+            linkToOpenIconTwo = Server.instance.ServerObject["parameters"]["App_url_3"].ToString();
             return false;
         }
     }

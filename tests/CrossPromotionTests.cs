@@ -66,9 +66,10 @@ public class CrossPromotionTests
         }
 
         Array.ForEach(Directory.GetFiles(Path.Combine(folder, "server"), "*.png"), File.Delete);
-        lines = run(serverUrl, "more");
+        lines = run(serverUrl, "more", "open");
         Assert.Equal("After if Condition Launch Counter: 3", lines[0]);
         Assert.StartsWith(shown, lines[2]);
+        Assert.Equal("OpenURL: https://apps.example/one", lines[3]);
     }
 
     [Fact]
