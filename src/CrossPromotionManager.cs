@@ -60,8 +60,7 @@ public class CrossPromotionManager : MonoBehaviour
         Server.OnDataFailedToRecive += Server_OnDataFailedToRecive;
 
         // HasServerData is checked first so that downloadNewImages, which reads ServerObject, only
-        // runs once data has arrived. downloadNewImages also saves the version, so a second call
-        // in the same run returns false.
+        // runs once data has arrived.
         if (Server.instance.HasServerData && downloadNewImages() == true)
         {
 
@@ -173,11 +172,10 @@ public class CrossPromotionManager : MonoBehaviour
 
         // The stored version defaults to 1. On a fresh install, a server version of 1 therefore
         // reports no change, and loadFromMemory fetches the images itself when the banner file is
-        // missing. Example: stored 1, server 3 gives true and stores 3, and the next call gives
-        // false.
+        // missing. Example: stored 1, server 3 gives true; downloadImage stores 3 once the banner
+        // is cached, and the next call gives false.
         if (PlayerPrefs.GetInt("Version", 1) != version)
         {
-            PlayerPrefs.SetInt("Version", version);
             return true;
         }
         else
@@ -229,6 +227,8 @@ public class CrossPromotionManager : MonoBehaviour
             // A pivot of (0,0) anchors the sprite at its bottom-left corner.
             appImage.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
             saveImage(www.texture);
+            // Stored only now, so that a failed download is tried again on the next launch.
+            PlayerPrefs.SetInt("Version", version);
             // Only a successful banner download enables the panel. The icons are not required for
             // it.
             showPanel = true;
