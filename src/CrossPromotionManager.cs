@@ -296,6 +296,8 @@ public class CrossPromotionManager : MonoBehaviour
         {
             byte[] fileData = File.ReadAllBytes(Application.persistentDataPath + "/appimage.png");
 
+            if (appImageTexture != null)
+                Destroy(appImageTexture);
             // The size is only initial. LoadImage replaces it with the PNG's own dimensions, so
             // the sprite rect below uses the loaded size.
             appImageTexture = new Texture2D(400, 250);
@@ -323,6 +325,8 @@ public class CrossPromotionManager : MonoBehaviour
         {
             byte[] fileData = File.ReadAllBytes(Application.persistentDataPath + "/iconone.png");
 
+            if (iconOneTexture != null)
+                Destroy(iconOneTexture);
             // As with the banner, LoadImage resizes this texture to the file's size.
             iconOneTexture = new Texture2D(50, 50);
             iconOneTexture.LoadImage(fileData);
@@ -343,6 +347,8 @@ public class CrossPromotionManager : MonoBehaviour
         {
             byte[] fileData = File.ReadAllBytes(Application.persistentDataPath + "/icontwo.png");
 
+            if (iconTwoTexture != null)
+                Destroy(iconTwoTexture);
             iconTwoTexture = new Texture2D(50, 50);
             iconTwoTexture.LoadImage(fileData);
 

@@ -284,7 +284,7 @@ namespace UnityEngine
     }
 
     // Keeps the PNG's bytes and reads its size from the header; no pixels are decoded.
-    public class Texture2D
+    public class Texture2D : Object
     {
         byte[] png;
 
